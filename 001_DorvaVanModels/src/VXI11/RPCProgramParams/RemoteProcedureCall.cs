@@ -1,7 +1,6 @@
 using System.Buffers.Binary;
 using System.Runtime.CompilerServices;
 using DorvaVan.Exceptions;
-using DorvaVan.Extensions;
 using DorvaVan.Models.VXI11.Interfaces;
 using DorvaVan.Models.VXI11.RPCProgramParams.FrameBase;
 using DorvaVan.Models.VXI11.RPCProgramParams.Modules;
@@ -13,6 +12,70 @@ namespace DorvaVan.Models.VXI11.RPCProgramParams
     {
         protected RPCProgramParamsBase() { }
         public abstract byte[] ToBytes(bool isLittleEndian);
+    }
+    /// <summary>
+    /// An ONC RPC call: record-marking header (last-fragment bit and length), xid, message type,
+    /// RPC version 2, program, version, procedure, AUTH_NULL credential and verifier, then the
+    /// procedure's arguments. Fields are written big-endian when isLittleEndian is true, as in
+    /// CallFrameBase.
+    /// </summary>
+    internal class RemoteProcedureCall : RPCProgramParamsBase
+    {
+        private const int RPCVersion = 2;
+        private const uint LastFragment = 0x80000000;
+
+        public int Xid { get; set; }
+        public MessageType RPCType { get; set; }
+        public ProgramNumber Program { get; set; }
+        public int ProgramVersion { get; set; } = 1;
+        public ProcedureNumber Procedure { get; set; }
+        public IFrame? Parameters { get; set; }
+
+        public RemoteProcedureCall(int xid, MessageType type)
+        {
+            Xid = xid;
+            RPCType = type;
+        }
+
+        public RemoteProcedureCall(int xid, ProgramNumber program, ProcedureNumber procedure, IFrame parameters, int programVersion = 1) : this(xid, MessageType.Call)
+        {
+            Program = program;
+            Procedure = procedure;
+            Parameters = parameters;
+            ProgramVersion = programVersion;
+        }
+
+        public override byte[] ToBytes(bool isLittleEndian = true)
+        {
+            var credential = RPCVerifier.DefaultVerifier;
+            var verifier = RPCVerifier.DefaultVerifier;
+            int length = 6 * sizeof(int) + credential.FrameLength + verifier.FrameLength + (Parameters?.FrameLength ?? 0);
+            var bytes = new byte[sizeof(int) + length];
+            var span = bytes.AsSpan();
+            var offset = 0;
+            Write(span, ref offset, (int)(LastFragment | (uint)length), isLittleEndian);
+            Write(span, ref offset, Xid, isLittleEndian);
+            Write(span, ref offset, (int)RPCType, isLittleEndian);
+            Write(span, ref offset, RPCVersion, isLittleEndian);
+            Write(span, ref offset, (int)Program, isLittleEndian);
+            Write(span, ref offset, ProgramVersion, isLittleEndian);
+            Write(span, ref offset, (int)Procedure, isLittleEndian);
+            foreach (var frame in new IFrame?[] { credential, verifier, Parameters })
+            {
+                if (frame == null) continue;
+                frame.ToBytes(isLittleEndian).CopyTo(span.Slice(offset, frame.FrameLength));
+                offset += frame.FrameLength;
+            }
+            return bytes;
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        private static void Write(Span<byte> span, ref int offset, int value, bool isLittleEndian)
+        {
+            if (isLittleEndian) BinaryPrimitives.WriteInt32BigEndian(span.Slice(offset, sizeof(int)), value);
+            else BinaryPrimitives.WriteInt32LittleEndian(span.Slice(offset, sizeof(int)), value);
+            offset += sizeof(int);
+        }
     }
     /// <summary>
     /// The fixed reply header (xid, type, reply state, verifier, accept state) followed by the raw

@@ -1,0 +1,9 @@
+namespace DorvaVan.Models.VXI11.Interfaces
+{
+    /// <summary>
+    /// Marks a reply body that RPCReplyFrame.DecodeMassage can build from its raw bytes.
+    /// </summary>
+    internal interface IReplyMessage
+    {
+    }
+}
