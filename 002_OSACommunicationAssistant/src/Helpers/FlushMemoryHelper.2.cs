@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 
 namespace OSACommunicationAssistant.Helpers
 {
-    internal class FlushMemoryHelper
+    internal partial class FlushMemoryHelper
     {
         [DllImport("kernel32.dll", EntryPoint = "SetProcessWorkingSetSize")]
         private static extern bool SetProcessWorkingSetSize(IntPtr intPtr, int min, int max);

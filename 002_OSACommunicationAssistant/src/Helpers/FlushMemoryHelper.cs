@@ -8,11 +8,8 @@ using System.Threading.Tasks;
 
 namespace OSACommunicationAssistant.Helpers
 {
-    public class FlushMemoryHelper
+    internal partial class FlushMemoryHelper
     {
-        [DllImport("kernel32.dll", SetLastError = true)]
-        private static extern bool SetProcessWorkingSetSize(IntPtr handle, int minSize, int maxSize);
-
         /// <summary>  
         /// 释放内存  
         /// </summary>  

@@ -115,8 +115,8 @@ namespace OSACommunicationAssistant.ViewModels
             {
                 ConnectionType.VXI11 => IpAddress,
                 ConnectionType.GPIB => GpibAddress,
-                ConnectionType.RS232 => "",
-                ConnectionType.SOCKET => IpAddress + "," + Port,
+                ConnectionType.SerialPort => "",
+                ConnectionType.Socket => IpAddress + "," + Port,
                 _ => string.Empty,
             };
         }
@@ -237,8 +237,8 @@ namespace OSACommunicationAssistant.ViewModels
             {
                 ConnectionType.VXI11 => ConnectionArgs.CreateVXI11(IpAddress, _vxi11Port),
                 ConnectionType.GPIB => ConnectionArgs.CreateGPIB(GpibAddress),
-                ConnectionType.RS232 => ConnectionArgs.CreateRS232(Com, (int)Baudrate, Parity.ToString(), Handshaking.ToString()),
-                ConnectionType.SOCKET => ConnectionArgs.CreateSocket(IpAddress, Port, UserName, Password),
+                ConnectionType.SerialPort => ConnectionArgs.CreateRS232(Com, (int)Baudrate, Parity.ToString(), Handshaking.ToString()),
+                ConnectionType.Socket => ConnectionArgs.CreateSocket(IpAddress, Port, UserName, Password),
                 _ => throw new SwitchExpressionException(SelectedType),
             };
             Carta.Connect(connectionArgs);
@@ -249,7 +249,7 @@ namespace OSACommunicationAssistant.ViewModels
 
             var SocketProcedure = SocketVerificationProcedure.AQSeries;
 
-            if (SelectedType == ConnectionType.SOCKET)
+            if (SelectedType == ConnectionType.Socket)
             {
                 if (App.IsSocketVerificationRequired)
                 {

@@ -5,7 +5,7 @@
  */
 using Microsoft.Win32;
 using OSACommunicationAssistant.Helpers;
-using OSACommunicationAssistant.ViewModel;
+using OSACommunicationAssistant.ViewModels;
 using System.Configuration;
 using System.Windows;
 

@@ -3,8 +3,6 @@
  * newest row. Once the grid loads, it subscribes to the grid's observable ItemsSource, and every
  * Add scrolls the last item into view.
  */
-using OSACommunicationAssistant.Services;
-using OSACommunicationAssistant.SharedData;
 using OSACommunicationAssistant.ViewModels;
 
 using System;

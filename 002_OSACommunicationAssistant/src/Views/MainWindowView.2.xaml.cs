@@ -2,7 +2,6 @@
  * Main window code-behind that sets the title and the connection panel's view model on load, and
  * ends the whole process when the window closes.
  */
-using OSACommunicationAssistant.Common;
 using OSACommunicationAssistant.ViewModels;
 
 using System.Windows;

@@ -1,11 +1,7 @@
-using DorvaVan.OsaInstantClass;
-using DorvaVan.VisaCommunication;
-using HandyControl.Data;
 using Microsoft.Win32;
-using OSACommunicationAssistant.AttachedProperties;
-using OSACommunicationAssistant.CustomControl;
+using OSACommunicationAssistant.Views.AttechedProperties;
 using OSACommunicationAssistant.Helpers;
-using OSACommunicationAssistant.ViewModel;
+using OSACommunicationAssistant.ViewModels;
 using System.Drawing;
 using System.Windows;
 using System.Windows.Controls;
@@ -13,7 +9,6 @@ using System.Windows.Media;
 using Brushes = System.Windows.Media.Brushes;
 using MessageBox = System.Windows.MessageBox;
 using static System.Collections.Specialized.BitVector32;
-using DorvaVan.Helpers;
 
 namespace OSACommunicationAssistant.Views
 {

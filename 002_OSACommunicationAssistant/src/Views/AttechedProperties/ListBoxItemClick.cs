@@ -13,7 +13,7 @@ namespace OSACommunicationAssistant.Views.AttechedProperties
     {
         public static readonly DependencyProperty ClickCommand =
          DependencyProperty.RegisterAttached(
-             "ClickCommand", typeof(ICommand), typeof(TextBox),
+             "Command", typeof(ICommand), typeof(ListBoxItemClick),
              new PropertyMetadata(null, OnCommandChanged));
 
         private static void OnCommandChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
