@@ -1,6 +1,8 @@
 using DorvaVan;
 using DorvaVan.Models;
 using Instrument;
+using Newtonsoft.Json;
+using OSACommunicationAssistant.Helpers;
 using OSACommunicationAssistant.Models;
 using OSACommunicationAssistant.ViewModels;
 using Xunit;
@@ -125,6 +127,27 @@ namespace OSACommunicationAssistant.Tests
 
             record.SetReply("text");
             Assert.Null(record.ReadAs<byte>());
+        }
+    
+        [Fact]
+        public void EmbeddedLicencesReadIntoTheModel()
+        {
+            var json = EmbeddedResourceHelper.ReadJsonFromResource("OSACommunicationAssistant.Licenses.OSSLicenses.json");
+            var licenses = JsonConvert.DeserializeObject<OssLicenseModel[]>(json)!;
+            Assert.Contains(licenses, license => license.Name == "NLog" && license.License == "BSD-3-Clause" && license.LicenseURL.StartsWith("https://"));
+        }
+
+        [Fact]
+        public void LoggerWritesExceptionsAndMethodStartsIntoTheFolder()
+        {
+            var folder = Directory.CreateTempSubdirectory().FullName;
+            var logger = LoggerHelper.CreateLogger(folder);
+            logger.ExceptionLog(new InvalidOperationException("instrument gone"));
+            logger.MethodStartLog(NLog.LogLevel.Info);
+            var text = File.ReadAllText(Assert.Single(Directory.GetFiles(folder)));
+            Assert.Contains("instrument gone", text);
+            Assert.Contains("System.InvalidOperationException", text);
+            Assert.Contains(nameof(LoggerWritesExceptionsAndMethodStartsIntoTheFolder) + " start", text);
         }
     }
 }

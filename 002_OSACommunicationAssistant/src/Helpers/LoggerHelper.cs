@@ -23,7 +23,7 @@ namespace OSACommunicationAssistant.Helpers
             factory.Setup().LoadConfiguration(builder => builder.ForLogger().WriteToFile(
                 Path.Combine(folder, "${shortdate}.log"),
                 "${longdate} ${level:uppercase=true} ${message}${onexception:${newline}${exception:format=tostring}}"));
-            return new LoggerHelper(factory.GetLogger(App.AssemblyName ?? nameof(LoggerHelper)));
+            return new LoggerHelper(factory.GetLogger(typeof(LoggerHelper).Assembly.GetName().Name ?? nameof(LoggerHelper)));
         }
 
         public void ExceptionLog(Exception ex)
