@@ -305,14 +305,15 @@ namespace DorvaVan.Models.VXI11.RPCProgramParams
         public static RPCReplyFrame[] DecodeBatch(ReadOnlySpan<byte> data, bool isLittleEndian = true, bool hasFragmentHeaders = true)
         {
             // Splits a buffer holding several back-to-back replies. Only complete frames are
-            // returned, and a trailing partial frame is dropped.
+            // returned, and a trailing partial frame is dropped. Without fragment headers a reply
+            // carries no length, so the rest of the data is one frame.
             var frames = new List<RPCReplyFrame>();
             int position = 0;
 
             while (position < data.Length)
             {
                 // 读取当前帧的长度
-                int frameLength = 24;
+                int frameLength = hasFragmentHeaders ? 24 : Math.Max(24, data.Length - position);
 
                 // 如果有分片头，需要特殊处理
                 if (hasFragmentHeaders && position + 4 <= data.Length)

@@ -46,7 +46,7 @@ namespace DorvaVan.Models.VXI11.RPCProgramParams.Modules
         }
 
         /// <summary>
-        /// Array.Reverse acts on the caller's array, which changes its byte order in place.
+        /// Only the first 4 bytes are read, and the caller's array is left as it is.
         /// </summary>
         public ReplyReason(byte[] reasonByte, bool isLittleEndian = true)
         {
@@ -55,12 +55,9 @@ namespace DorvaVan.Models.VXI11.RPCProgramParams.Modules
                 throw new ArgumentException("Reason byte array must be at least 4 bytes long.");
             }
 
-            if (isLittleEndian)
-            {
-                Array.Reverse(reasonByte);
-            }
-
-            ReasonCode = BitConverter.ToInt32(reasonByte, 0);
+            ReasonCode = isLittleEndian
+                ? BinaryPrimitives.ReadInt32BigEndian(reasonByte)
+                : BitConverter.ToInt32(reasonByte, 0);
 
             End = (ReasonCode & END_MASK) != 0;
             Char = (ReasonCode & CHR_MASK) != 0;
