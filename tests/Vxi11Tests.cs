@@ -59,6 +59,7 @@ namespace OSACommunicationAssistant.Tests
         public void SearchFindsTheCoreChannelOnLoopback()
         {
             var found = new List<IPEndPoint>();
+            ThreadPool.SetMinThreads(64, 64); // on Linux socket completions need pool threads, which the test host may hold
             ConnectorService.SearchVXI([IPAddress.Loopback], endPoint => { lock (found) found.Add(endPoint); });
             Assert.Equal([new IPEndPoint(IPAddress.Loopback, _instrument.CorePort)], found);
         }
