@@ -4,6 +4,7 @@ using Instrument;
 using Newtonsoft.Json;
 using OSACommunicationAssistant.Helpers;
 using OSACommunicationAssistant.Models;
+using OSACommunicationAssistant.Models.ShortcutCommands;
 using OSACommunicationAssistant.ViewModels;
 using Xunit;
 
@@ -84,6 +85,10 @@ namespace OSACommunicationAssistant.Tests
             vm.ParamList[0].Value = "";
             Assert.Equal(":TRACE:DATA:Y? <trace>", vm.CommandDisplayStr);
             Assert.Equal(":TRACE:DATA:Y? ", vm.ConfirmedCommand);
+
+            var noOptions = System.Text.Json.JsonSerializer.Deserialize<List<ShortcutCommandParameter>>("""[{ "Name": "<n>" }]""")!;
+            var popup = new CommandSetupPopupViewModel(new CommonCommand(new ShortcutCommand { Command = "X <n>", IsParamRequired = true }, noOptions));
+            Assert.Empty(Assert.Single(popup.ParamList).Options);
         }
 
         [Fact]

@@ -38,15 +38,16 @@ namespace OSACommunicationAssistant
         internal Mutex? _mutex;
 
         /// <summary>
-        /// 必须将指定的程序集名称传递给系统才可成功获取
+        /// A null class name finds the window by its title alone, since WPF names its window classes
+        /// itself.
         /// </summary>
         [DllImport("user32.dll", EntryPoint = "FindWindow")]
-        private static extern IntPtr FindWindow(string windowClassName, string windowTitle);
+        private static extern IntPtr FindWindow(string? windowClassName, string windowTitle);
         /// <summary>
-        /// 窗口得到焦点
+        /// 窗口得到焦点 (another process's window too, which SetFocus cannot reach)
         /// </summary>
-        [DllImport("user32.dll", EntryPoint = "SetFocus")]
-        private static extern IntPtr SetFocus(IntPtr hWnd);
+        [DllImport("user32.dll", EntryPoint = "SetForegroundWindow")]
+        private static extern bool SetForegroundWindow(IntPtr hWnd);
 
         /// <summary>
         /// 工程模式
@@ -150,7 +151,7 @@ namespace OSACommunicationAssistant
             {
                 // A second instance tries to focus the existing main window and then exits with
                 // code 0, so it never starts the memory-trimming loop below.
-                SetFocus(FindWindow(AssemblyName + ".Views.MainWindowView", MainWindowName ?? ""));
+                SetForegroundWindow(FindWindow(null, MainWindowName ?? ""));
                 Environment.Exit(0);
             }
 

@@ -157,8 +157,8 @@ namespace OSACommunicationAssistant.ViewModels
             string[] portNames = SerialPort.GetPortNames();
             if (portNames.Length == 0)
             {
-                // The placeholder goes only into Com, not into Coms, so Coms stays empty and the
-                // Coms.First call in LoadSetupFromConfig throws into its catch.
+                // The placeholder goes only into Com, not into Coms, so Coms stays empty and
+                // LoadSetupFromConfig replaces Com with its own placeholder.
                 Com = "没有可用的串口";
                 return;
             }
@@ -209,8 +209,8 @@ namespace OSACommunicationAssistant.ViewModels
             {
                 string comAddress = settings["comAddress"] ?? "COM1";
                 // A saved port that is no longer present falls back to the first listed port; with
-                // no ports at all, First throws and the catch below replaces Com.
-                Com = Coms.Contains(comAddress) ? comAddress : Coms.First();
+                // no ports at all, Com asks for manual input and the settings below still load.
+                Com = Coms.Contains(comAddress) ? comAddress : Coms.FirstOrDefault() ?? "请手动输入";
                 // A missing or unknown name makes TryParse fail, so the numeric fallback is cast
                 // to the enum; a missing comBaudrate gives 9600, and Parity and Handshaking fall
                 // back to the values 0 and 2.
@@ -242,6 +242,7 @@ namespace OSACommunicationAssistant.ViewModels
                 _ => throw new SwitchExpressionException(SelectedType),
             };
             Carta.Connect(connectionArgs);
+            _connectedType = SelectedType;
 
             // Starts true so that every transport except a socket with login depends only on the
             // service's own connected flag.
@@ -265,6 +266,8 @@ namespace OSACommunicationAssistant.ViewModels
         }
 
         private bool CanConnect => !IsConnected;
+
+        private ConnectionType _connectedType;
 
         /// <summary>
         /// 验证登录是否成功
@@ -338,7 +341,7 @@ namespace OSACommunicationAssistant.ViewModels
         [RelayCommand(CanExecute = nameof(CanSearchDevice))]
         async void SearchVISADevice()
         {
-            DetectedIPList.Clear();
+            DetectedNIVISAList.Clear();
 
             IsSearching = true;
 
@@ -428,11 +431,11 @@ namespace OSACommunicationAssistant.ViewModels
             else
             {
                 Com = Coms.FirstOrDefault();
-                if (IsConnected)
+                if (IsConnected && _connectedType == ConnectionType.SerialPort)
                 {
-                    // Clears only this view model's flag, so Connect becomes enabled again while
-                    // the service's own connection state is left as it is.
-                    IsConnected = false;
+                    // The connected port is gone, so the link is dropped and Connect becomes
+                    // enabled again.
+                    DisconnectClick();
                 }
             }
         }

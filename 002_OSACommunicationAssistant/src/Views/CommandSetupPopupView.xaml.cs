@@ -58,7 +58,9 @@ namespace OSACommunicationAssistant.Views
         {
             // 获取鼠标在主窗体上的屏幕坐标
             Point mouseRel = Mouse.GetPosition(Application.Current.MainWindow);
-            Point winScreen = Application.Current.MainWindow.PointToScreen(new Point(0, 0));
+            // PointToScreen gives device pixels; TransformFromDevice turns them into the
+            // device-independent units of mouseRel, Left, Top and the virtual screen.
+            Point winScreen = PresentationSource.FromVisual(Application.Current.MainWindow).CompositionTarget.TransformFromDevice.Transform(Application.Current.MainWindow.PointToScreen(new Point(0, 0)));
             double mouseX = winScreen.X + mouseRel.X;
             double mouseY = winScreen.Y + mouseRel.Y;
 

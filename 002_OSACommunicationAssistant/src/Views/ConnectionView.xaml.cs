@@ -3,7 +3,7 @@
  * it also watches Windows device-change messages so that ConnectionViewModel refreshes its serial
  * port list when a COM port interface appears or is removed. Checking the option hooks the host
  * window's message loop and registers for interface notifications filtered by
- * GUID_DEVINTERFACE_COMPORT; unchecking removes the hook.
+ * GUID_DEVINTERFACE_COMPORT; unchecking removes the hook and the registration.
  */
 using OSACommunicationAssistant.ViewModels;
 
@@ -55,6 +55,9 @@ namespace OSACommunicationAssistant.Views
 
         [DllImport("user32.dll", SetLastError = true)]
         private static extern IntPtr RegisterDeviceNotification(IntPtr hRecipient, IntPtr NotificationFilter, uint Flags);
+
+        [DllImport("user32.dll")]
+        private static extern bool UnregisterDeviceNotification(IntPtr Handle);
 
         private static readonly Guid GUID_DEVINTERFACE_COMPORT = new Guid("86E0D1E0-8089-11D0-9CE4-08003E301F73");
 
@@ -116,6 +119,7 @@ namespace OSACommunicationAssistant.Views
         }
 
         private HwndSource _hwndSource;
+        private IntPtr _deviceNotification;
         private void RegisterForDeviceNotification(Window window)
         {
             try
@@ -131,7 +135,7 @@ namespace OSACommunicationAssistant.Views
                 // freed right after. Flag 0 sends notifications to the window handle.
                 IntPtr filter = Marshal.AllocHGlobal(dbcc.dbcc_size);
                 Marshal.StructureToPtr(dbcc, filter, false);
-                RegisterDeviceNotification(windowHandle, filter, 0);
+                _deviceNotification = RegisterDeviceNotification(windowHandle, filter, 0);
                 Marshal.FreeHGlobal(filter);
             }
             catch (Exception)
@@ -161,8 +165,9 @@ namespace OSACommunicationAssistant.Views
 
         private void _rdbRS232_Unchecked(object sender, RoutedEventArgs e)
         {
-            // After unhooking, device messages no longer reach the view model.
+            // After unhooking and unregistering, device messages no longer reach the view model.
             _hwndSource?.RemoveHook(WndProc);
+            UnregisterDeviceNotification(_deviceNotification);
         }
     }
 }

@@ -37,6 +37,8 @@ namespace OSACommunicationAssistant.Views
         {
             if (_dataGrid.ItemsSource is INotifyCollectionChanged observable)
             {
+                // Loaded comes again each time the grid re-enters the tree, so one handler is kept.
+                observable.CollectionChanged -= Records_CollectionChanged;
                 observable.CollectionChanged += Records_CollectionChanged;
             }
         }

@@ -16,6 +16,6 @@ namespace OSACommunicationAssistant.Models.ShortcutCommands
         public string Options { get; set; }
         public bool IsEditable { get; set; }
         [JsonIgnore]
-        public List<string> OptionsList => Options.Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries).Select(option => option.Trim()).ToList();
+        public List<string> OptionsList => (Options ?? string.Empty).Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries).Select(option => option.Trim()).ToList();
     }
 }

@@ -11,7 +11,7 @@ namespace OSACommunicationAssistant.Views.AttechedProperties
 {
     public static class ListBoxItemClick
     {
-        public static readonly DependencyProperty ClickCommand =
+        public static readonly DependencyProperty CommandProperty =
          DependencyProperty.RegisterAttached(
              "Command", typeof(ICommand), typeof(ListBoxItemClick),
              new PropertyMetadata(null, OnCommandChanged));
@@ -30,11 +30,11 @@ namespace OSACommunicationAssistant.Views.AttechedProperties
         }
         public static void SetCommand(DependencyObject element, ICommand value)
         {
-            element.SetValue(ClickCommand, value);
+            element.SetValue(CommandProperty, value);
         }
         public static ICommand GetCommand(DependencyObject element)
         {
-            return (ICommand)element.GetValue(ClickCommand);
+            return (ICommand)element.GetValue(CommandProperty);
         }
         private static void Item_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
