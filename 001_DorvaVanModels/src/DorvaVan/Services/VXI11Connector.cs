@@ -125,7 +125,7 @@ namespace DorvaVan.Services
                 stream.Write(call.ToBytes());
                 var reply = RPCReplyFrame.Decode(ReadRecord(stream), hasFragmentHeader: false);
                 reply.ThrowIfError();
-                return reply.DecodeMassage<T>();
+                return reply.DecodeMessage<T>();
             });
         }
 

@@ -79,7 +79,7 @@ namespace DorvaVan.Models.VXI11.RPCProgramParams
     }
     /// <summary>
     /// The fixed reply header (xid, type, reply state, verifier, accept state) followed by the raw
-    /// result bytes, which DecodeMassage decodes later.
+    /// result bytes, which DecodeMessage decodes later.
     /// </summary>
     internal class RPCReplyFrame : RemoteProcedureCall
     {
@@ -273,7 +273,7 @@ namespace DorvaVan.Models.VXI11.RPCProgramParams
         /// <param name="isLittleEndian"></param>
         /// <returns></returns>
         /// <exception cref="InvalidOperationException"></exception>
-        public T DecodeMassage<T>(bool isLittleEndian = true) where T : IReplyMessage
+        public T DecodeMessage<T>(bool isLittleEndian = true) where T : IReplyMessage
         {
             // A reply whose header fills the whole input has an empty MessageBytes, so this throws
             // rather than building an empty result.
