@@ -122,16 +122,14 @@ namespace DorvaVan.Models.VXI11.RPCProgramParams
         public void ThrowIfError()
         {
             // 首先检查ReplyStat是否接受连接
-            if ((int)ReplyStat != 0)
+            if (ReplyStat != ReplyState.MessageAccepted)
             {
                 throw new CorresponderException(ExceptionType.CommunicationError, "Message Denied.服务器拒绝");
             }
 
-            if ((int)AcceptStat != 0)
+            if (AcceptStat != AcceptState.Success)
             {
-                // The exception type is built from a raw value rather than a named member.
-                int errorExceptionCode = 0x08;
-                throw new CorresponderException((ExceptionType)errorExceptionCode, $"Accept Failed.[{AcceptStat}]{AcceptStat.ToString()}");
+                throw new CorresponderException(ExceptionType.CommunicationError, $"Accept Failed.[{AcceptStat}]{AcceptStat}");
             }
         }
 
@@ -257,13 +255,7 @@ namespace DorvaVan.Models.VXI11.RPCProgramParams
                 length = BinaryPrimitives.ReadInt32LittleEndian(data.Slice(4, 4));
             }
 
-            // The constructor arguments are placeholders. The initializer sets the decoded flavor
-            // and length.
-            return new RPCVerifier(FlavorType.AuthNull, 0)
-            {
-                Flavor = (FlavorType)flavor,
-                Length = length,
-            };
+            return new RPCVerifier((FlavorType)flavor, length);
         }
 
         /// <summary>

@@ -63,7 +63,7 @@ namespace DorvaVan.Models.VXI11.RPCProgramParams.ReplyParams
         /// </summary>
         internal void ThrowIfError()
         {
-            if (ErrorCode != 0)
+            if (ErrorCode != ErrorCode.NoError)
             {
                 throw new CorresponderException(ExceptionType.CommunicationError, $"VXI11Error,Read operation failed with error code: {ErrorCode}");
             }

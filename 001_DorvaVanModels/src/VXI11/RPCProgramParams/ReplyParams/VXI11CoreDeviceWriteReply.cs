@@ -51,7 +51,7 @@ namespace DorvaVan.Models.VXI11.RPCProgramParams.ReplyParams
         /// </summary>
         public void ThrowIfError()
         {
-            if (ErrorCode != 0)
+            if (ErrorCode != ErrorCode.NoError)
             {
                 throw new CorresponderException(ExceptionType.CommunicationError, $"VXI11Error,Write operation failed with error code: {ErrorCode}");
             }
