@@ -81,10 +81,7 @@ namespace DorvaVan.Models.VXI11.RPCProgramParams
             // 提取实际内容（跳过前4字节长度）
             byte[] contentArray = raw[4..(4 + (int)contentLength)];
 
-            return new MessageBlock(contentArray)
-            {
-                Contents = contentArray,
-            };
+            return new MessageBlock(contentArray);
         }
 
         /// <summary>
@@ -97,11 +94,8 @@ namespace DorvaVan.Models.VXI11.RPCProgramParams
             uint contentLength = BinaryPrimitives.ReadUInt32BigEndian(raw.Slice(0, 4));
 
             // 提取实际内容（跳过前4字节长度）
-            byte[] contentArray = raw.Slice(4, 4 + (int)contentLength - 4).ToArray();
-            return new MessageBlock(contentArray)
-            {
-                Contents = contentArray,
-            };
+            byte[] contentArray = raw.Slice(4, (int)contentLength).ToArray();
+            return new MessageBlock(contentArray);
         }
     }
 }

@@ -34,12 +34,12 @@ namespace DorvaVan.Models.VXI11.RPCProgramParams.CallParams
 
         public override byte[] ToBytes(bool isLittleEndian)
         {
-            var byteArray = new byte[3 * sizeof(int) + this.DeviceName.FrameLength];
+            var byteArray = new byte[FrameLength];
             var span = byteArray.AsSpan();
             var offset = 0;
             TryWriteBytes(span, ref offset, this.ClientID, isLittleEndian);
             // The boolean is sent as a 4-byte integer, 1 or 0.
-            TryWriteBytes(span, ref offset, ((bool)this.LockDevice ? 1 : 0), isLittleEndian);
+            TryWriteBytes(span, ref offset, (this.LockDevice ? 1 : 0), isLittleEndian);
             TryWriteBytes(span, ref offset, this.LockTimeout, isLittleEndian);
             // The buffer size already includes the padded name, so this copy fills the buffer
             // exactly.

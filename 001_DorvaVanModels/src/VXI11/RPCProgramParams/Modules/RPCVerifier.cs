@@ -73,11 +73,7 @@ namespace DorvaVan.Models.VXI11.RPCProgramParams.Modules
 				? BinaryPrimitives.ReadInt32BigEndian(span.Slice(4, 4))
 				: BinaryPrimitives.ReadInt32LittleEndian(span.Slice(4, 4));
 #pragma warning restore CA1416
-			return new RPCVerifier(FlavorType.AuthNull, 0)
-			{
-				Flavor = (FlavorType)flavor,
-				Length = length
-			};
+			return new RPCVerifier((FlavorType)flavor, length);
 		}
 	}
 }
