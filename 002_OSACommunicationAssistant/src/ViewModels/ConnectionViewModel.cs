@@ -34,7 +34,7 @@ namespace OSACommunicationAssistant.ViewModels
         /// All connection state lives in this process-wide singleton, so every call below acts on
         /// the same connection.
         /// </summary>
-        private ConnectorService Carta { get => ConnectorService.Instance; }
+        private ConnectorService Connector { get => ConnectorService.Instance; }
 
         [ObservableProperty]
         private ObservableCollection<string> _coms = [];
@@ -211,12 +211,12 @@ namespace OSACommunicationAssistant.ViewModels
                 // A saved port that is no longer present falls back to the first listed port; with
                 // no ports at all, Com asks for manual input and the settings below still load.
                 Com = Coms.Contains(comAddress) ? comAddress : Coms.FirstOrDefault() ?? "请手动输入";
-                // A missing or unknown name makes TryParse fail, so the numeric fallback is cast
-                // to the enum; a missing comBaudrate gives 9600, and Parity and Handshaking fall
-                // back to the values 0 and 2.
-                Baudrate = (BaudrateType)(Enum.TryParse(typeof(BaudrateType), settings["comBaudrate"], out var result) ? result : 9600);
-                Parity = (ParityType)(Enum.TryParse(typeof(ParityType), settings["comParity"], out result) ? result : 0);
-                Handshaking = (HandshakingType)(Enum.TryParse(typeof(HandshakingType), settings["comHandshaking"], out result) ? result : 2);
+                // A missing or unknown name makes TryParse fail, so the fallback is used; a missing
+                // comBaudrate gives 9600, and Parity and Handshaking fall back to None and
+                // RequestToSend.
+                Baudrate = (BaudrateType)(Enum.TryParse(typeof(BaudrateType), settings["comBaudrate"], out var result) ? result : BaudrateType.B9600);
+                Parity = (ParityType)(Enum.TryParse(typeof(ParityType), settings["comParity"], out result) ? result : ParityType.None);
+                Handshaking = (HandshakingType)(Enum.TryParse(typeof(HandshakingType), settings["comHandshaking"], out result) ? result : HandshakingType.RequestToSend);
             }
             catch
             {
@@ -241,14 +241,12 @@ namespace OSACommunicationAssistant.ViewModels
                 ConnectionType.Socket => ConnectionArgs.CreateSocket(IpAddress, Port, UserName, Password),
                 _ => throw new SwitchExpressionException(SelectedType),
             };
-            Carta.Connect(connectionArgs);
+            Connector.Connect(connectionArgs);
             _connectedType = SelectedType;
 
             // Starts true so that every transport except a socket with login depends only on the
             // service's own connected flag.
             bool socketVerification = true;
-
-            var SocketProcedure = SocketVerificationProcedure.AQSeries;
 
             if (SelectedType == ConnectionType.Socket)
             {
@@ -256,13 +254,13 @@ namespace OSACommunicationAssistant.ViewModels
                 {
                     // Both credentials are read back from connectionArgs, so the login sends
                     // exactly what was passed to CreateSocket.
-                    socketVerification = Verification(connectionArgs.SocketUserName, connectionArgs.SocketPassword, SocketProcedure);
+                    socketVerification = Verification(connectionArgs.SocketUserName, connectionArgs.SocketPassword, SocketVerificationProcedure.AQSeries);
                 }
             }
 
             // A failed login leaves the service connected but IsConnected false, so Connect stays
             // enabled.
-            IsConnected = Carta.IsConnected && socketVerification;
+            IsConnected = Connector.IsConnected && socketVerification;
         }
 
         private bool CanConnect => !IsConnected;
@@ -281,10 +279,10 @@ namespace OSACommunicationAssistant.ViewModels
                 // example OPEN "anonymous", and its reply is ignored. The second sends the bare
                 // password.
                 string command = "OPEN \"" + userName + "\"";
-                Carta.Query<string>(command);
+                Connector.Query<string>(command);
 
                 command = password ?? "";
-                var result = Carta.Query<string>(command);
+                var result = Connector.Query<string>(command);
 
                 // The login counts as successful only if the second reply contains "ready"; an
                 // empty reply or any exception from either query returns false.
@@ -302,10 +300,10 @@ namespace OSACommunicationAssistant.ViewModels
         [RelayCommand(CanExecute = nameof(CanDisconnect))]
         private void DisconnectClick()
         {
-            Carta.Disconnect();
+            Connector.Disconnect();
             // Reads the flag back from the service instead of setting false, so a disconnect that
             // leaves the service connected keeps Disconnect enabled.
-            IsConnected = Carta.IsConnected;
+            IsConnected = Connector.IsConnected;
         }
 
         private bool CanDisconnect => IsConnected;
