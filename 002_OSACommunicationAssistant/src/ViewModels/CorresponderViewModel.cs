@@ -115,8 +115,7 @@ namespace OSACommunicationAssistant.ViewModels
         [RelayCommand(CanExecute = nameof(CanSend))]
         private void Send()
         {
-            string command = CommandText;
-            Query(command);
+            Query(CommandText);
         }
 
         /// <summary>
@@ -144,8 +143,7 @@ namespace OSACommunicationAssistant.ViewModels
             if (query)
             {
                 // 照会なら返信を記録
-                object responce = Con.Query(command);
-                record.SetReply(responce);
+                record.SetReply(Con.Query(command));
             }
             else
             {

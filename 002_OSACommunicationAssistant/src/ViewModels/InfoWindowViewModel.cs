@@ -56,8 +56,7 @@ namespace OSACommunicationAssistant.ViewModels
         public InfoWindowViewModel()
         {
             var assembly = System.Reflection.Assembly.GetExecutingAssembly();
-            Version aV = assembly.GetName().Version;
-            this._version = aV.ToString();
+            this._version = assembly.GetName().Version.ToString();
 
             // Read once here, so a missing resource or bad JSON makes the constructor throw.
             _ossLicenses = GetOssLicenses();
@@ -76,13 +75,9 @@ namespace OSACommunicationAssistant.ViewModels
         {
             App.Logger.MethodStartLog(NLog.LogLevel.Info);
 
-            List<OssLicenseModel> arrays = new List<OssLicenseModel>();
-
             // The helper returns the resource as text; it is parsed as an array and copied into a
-            // list, replacing the empty list above.
-            arrays = JsonConvert.DeserializeObject<OssLicenseModel[]>(EmbeddedResourceHelper.ReadJsonFromResource(App.OssJsonFullPath)).ToList();
-
-            return arrays;
+            // list.
+            return JsonConvert.DeserializeObject<OssLicenseModel[]>(EmbeddedResourceHelper.ReadJsonFromResource(App.OssJsonFullPath)).ToList();
         }
         #endregion
 
