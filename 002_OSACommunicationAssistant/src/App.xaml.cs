@@ -151,14 +151,13 @@ namespace OSACommunicationAssistant
             {
                 // A second instance tries to focus the existing main window and then exits with
                 // code 0, so it never starts the memory-trimming loop below.
-                SetForegroundWindow(FindWindow(null, MainWindowName ?? ""));
+                SetForegroundWindow(FindWindow(null, MainWindowName));
                 Environment.Exit(0);
             }
 
             //启用内存清理
-            var _flushMemory = new FlushMemoryHelper();
             // Each collect-and-trim pass comes ten seconds after the last one.
-            _flushMemory.Flush(10);
+            new FlushMemoryHelper().Flush(10);
         }
 
         private void Current_DispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)

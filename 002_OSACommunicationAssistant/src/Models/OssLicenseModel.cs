@@ -6,11 +6,11 @@ namespace OSACommunicationAssistant.Models
 {
     internal class OssLicenseModel
     {
-        public OssLicenseModel(string name, string version, string uRL, string license, string licenseURL)
+        public OssLicenseModel(string name, string version, string url, string license, string licenseURL)
         {
             Name = name;
             Version = version;
-            URL = uRL;
+            URL = url;
             License = license;
             LicenseURL = licenseURL;
         }

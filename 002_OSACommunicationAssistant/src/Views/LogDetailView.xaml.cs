@@ -29,7 +29,7 @@ namespace OSACommunicationAssistant.Views
             // Default always uses eight places regardless of DecimalPlaces.
             string formatStr = format.DisplayType switch
             {
-                DataDisplayType.Default => $"E8",
+                DataDisplayType.Default => "E8",
                 DataDisplayType.Auto => "G",
                 DataDisplayType.DecimalPoint => $"F{format.DecimalPlaces}",
                 DataDisplayType.ScientificNotation => $"E{format.DecimalPlaces}",
